@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Threading;
-using FrameERCPDO;
-using MyGeneral;
 using System.Runtime.InteropServices;
 using System.IO;
 using VelleRex.Language;

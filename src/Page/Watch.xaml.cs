@@ -18,8 +18,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using VelleRex.Page_Guidance;
-using TG220Connect_3Phase.Page;
 
 namespace VelleRex.Page
 {
