@@ -1073,6 +1073,7 @@ namespace VelleRex.Page
             iniPath += "\\Config.ini";
             GetPrivateProfileString("SEL", "Item", strTmp, stringBuilder, 100, iniPath);
             strTmp = stringBuilder.ToString();
+            monitorList.Clear();
             if (strTmp != "")
             {
                 string[] strAddr = strTmp.Split('#');
@@ -1598,6 +1599,7 @@ namespace VelleRex.Page
                 str = Convert.ToString(result.nRegResult[0], 16);
             if (!mRs485.ReadCoil(8449, 1, ref result))
                 str += "_" + Convert.ToString(result.nRegResult[0], 16);
+            strSoftVer = str;
         }
         private void DtView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
