@@ -599,7 +599,6 @@ namespace VelleRex
                     item.strDescription = strCell[1];
                     item.intDefVar = Convert.ToInt32(strCell[2]);
                     item.strDefVar = strCell[2];
-                    item.srtCurrentVar = strCell[2];
                     item.intMinVar = Convert.ToInt32(strCell[3]);
                     item.intMaxVar = Convert.ToInt32(strCell[4]);
                     item.strUnit = strCell[5];
@@ -607,6 +606,8 @@ namespace VelleRex
                     item.intResolution = Convert.ToInt16(strCell[7]);
                     item.intFormat = Convert.ToInt16(strCell[8]);
                     item.intSigned = Convert.ToInt16(strCell[9]);
+                    item.srtCurrentVar = item.intFormat == 1 ? Convert.ToString(item.intDefVar, 16).ToUpper() :
+                        watch.strResolution(Convert.ToString(item.intDefVar), item.intResolution);
                     item.strDetails = strCell[10];
                     if (item.strWrite.Length != 1 || !"◎△×※".Contains(item.strWrite) || item.intResolution < 0 || item.intResolution > 4 ||
                         item.intFormat < 0 || item.intFormat > 1 || item.intSigned < 0 || item.intSigned > 1)

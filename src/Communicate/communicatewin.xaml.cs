@@ -230,6 +230,9 @@ namespace VelleRex.Communicate
                         Parity = "1";
                     else if(Parity == "O")
                         Parity = "2";
+                    ushort nStation;
+                    if (ushort.TryParse(txtStation.Text, out nStation))
+                        modbusRTU.nStation = nStation;
 
                    if(modbusRTU.OpenPort(ComCoboBox.SelectedValue.ToString(), RateCoboBox.SelectedValue.ToString(),
                        Parity, Dbits, Sbits) == false)

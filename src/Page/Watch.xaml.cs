@@ -205,6 +205,7 @@ namespace VelleRex.Page
                 }
                 // Starts the background command loop before the first ReadState call.
                 thrRead = new Thread(ReadFun);
+                thrRead.IsBackground = true;
                 thrRead.Start();
                 ReadState();
             }
@@ -547,6 +548,7 @@ namespace VelleRex.Page
             ushort cnt = 127;
             ushort iOff = 0;
             ushort iGrp = 0;
+            int iStart = -1;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 try
@@ -564,16 +566,17 @@ namespace VelleRex.Page
                         if (bBatch && !Convert.ToBoolean(dt.Rows[i][3]))
                         {
                             // Batch mode treats the block as consecutive registers starting at the
-                            // address of the row that opens it. iGrp is the row's position in the
-                            // block, so rows must be in address order with no gaps.
+                            // address of the row that opens it (iStart). iGrp is the row's position
+                            // in the block.
                             ushort intAddr = Convert.ToUInt16(dt.Rows[i]["intAddr"]);
-                            // A new block is requested at the first row or after 127 rows have
-                            // been consumed.
-                            if (iGrp == cnt || (0 == i && 0 == iGrp))
+                            // A new block is requested at the first row, after 127 rows have been
+                            // consumed, or at a row whose register does not follow on in the block.
+                            if (iGrp == cnt || (0 == i && 0 == iGrp) || intAddr != iStart + iGrp)
                             {
                                 if ((dt.Rows.Count - i) < cnt)
                                     cnt = Convert.ToUInt16(dt.Rows.Count - i);
                                 mRs485.ReadCoil(intAddr, cnt, ref result);//读
+                                iStart = intAddr;
                                 iGrp = 0;
                             }
                             // Checks the error of the last block request. Any error stops the
@@ -1280,9 +1283,11 @@ namespace VelleRex.Page
                     // also queue a full read. The flag is used once.
                     if (!bLoadData)
                         nRead = 1;
+                    else
+                        bAll = false;
                     bLoadData = false;
                 }
-                if (node.Nodes.Count == 0)
+                else if (node.Nodes.Count == 0)
                 {
                     if (cntGroup.ContainsKey(node.Name))
                     {
@@ -2478,6 +2483,7 @@ namespace VelleRex.Page
                     bWriteAll = true;
                 bRead = true;
                 thrRead = new Thread(ReadFun);
+                thrRead.IsBackground = true;
                 thrRead.Start();
                 dispathcerTimerCheckFreq.IsEnabled = true;
             }
