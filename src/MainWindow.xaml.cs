@@ -118,6 +118,7 @@ namespace VelleRex
                 }
             }
             scope.ReadTxt("Scope");
+            scope.SetChType();
         }
 
         private void InitScope()
@@ -241,11 +242,11 @@ namespace VelleRex
                     if (nType[i] == -1)
                         continue;
                     if (comWin.modbusRTU.ReadCoil(nAddr[i], 1, ref pkg))
-                        bFail = bCollect;
+                        bFail = bCollect && comWin.modbusRTU.IsOpen;
                     else
                         nValue[i] = pkg.nRegResult[0];
                 }
-                if (bFail || !bCollect)
+                if (bFail || !bCollect || !comWin.modbusRTU.IsOpen)
                     break;
                 double[] dRaw = new double[4];
                 for (int i = 0; i < 4; i++)

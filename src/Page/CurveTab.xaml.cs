@@ -99,8 +99,7 @@ namespace VelleRex.Page
         public void PlotNewCurve(int iflag)
         {
             // An earlier derived curve is removed first so only one derived line is on the plot.
-            // If dataSource3 is empty the old graph stays and a second one is added.
-            if (dataSource3.Collection.Count > 0)
+            if (graphPlot != null)
             {
                 plotter.Children.Remove(graphPlot);               
                 dataSource3.Collection.Clear();              
@@ -248,7 +247,7 @@ namespace VelleRex.Page
             dataSource2.Collection.Clear();
             dataSource4.Collection.Clear();
             dataSource5.Collection.Clear();
-            if (dataSource3.Collection.Count > 0)
+            if (graphPlot != null)
             {
                 plotter.Children.Remove(graphPlot);
                 dataSource3.Collection.Clear();

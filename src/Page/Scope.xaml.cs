@@ -245,14 +245,8 @@ namespace VelleRex.Page
         // 读文件
         public void ReadTxt(string strFileName)
         {
-            // Loading the same file again is skipped, so the lists and the current selections are
-            // kept.
-            if (strOldFileName == strFileName)
-                return;
-
             // The lists are cleared before the file check. A missing file leaves all four lists
-            // empty, and because strOldFileName is not updated, the next call with the same name
-            // tries again.
+            // empty.
             this.dicAddr.Clear();
             this.dicRec.Clear();
             this.dicSign.Clear();
@@ -2461,6 +2455,8 @@ namespace VelleRex.Page
         private void ChType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ComboBox cb = (ComboBox)sender;
+            if (cb.SelectedIndex == -1)
+                return;
             if (cb.Name == "ch1Type")
             {
                 ChType[0] = cb.SelectedIndex;
