@@ -108,22 +108,22 @@ namespace VelleRex.Communicate
         private void ReadIni()
         {
             string strPath = System.Environment.CurrentDirectory;
-            StringBuilder temp = new StringBuilder(100);
+            StringBuilder temp = new StringBuilder(200);
             string def = "";
             strPath = strPath + "\\Config.ini";
 
-            // The default is an empty string, and Convert.ToInt16("") throws FormatException, so
-            // every MODBUS key must be present and numeric. The same StringBuilder is reused for
+            // A missing MODBUS key reads as "0", the station as "1". A key that holds non-numeric
+            // text makes Convert.ToInt16 throw FormatException. The same StringBuilder is reused for
             // each read and holds only the latest value.
-            GetPrivateProfileString("MODBUS", "nPortIndex", def, temp, 100, strPath);
+            GetPrivateProfileString("MODBUS", "nPortIndex", "0", temp, 100, strPath);
             nPort = System.Convert.ToInt16(temp.ToString());
-            GetPrivateProfileString("MODBUS", "nBaudIndex", def, temp, 100, strPath);
+            GetPrivateProfileString("MODBUS", "nBaudIndex", "0", temp, 100, strPath);
             nBaud = System.Convert.ToInt16(temp.ToString());
-            GetPrivateProfileString("MODBUS", "nIndex", def, temp, 100, strPath);
+            GetPrivateProfileString("MODBUS", "nIndex", "0", temp, 100, strPath);
             nIndex = System.Convert.ToInt16(temp.ToString());
-            GetPrivateProfileString("MODBUS", "nState", def, temp, 100, strPath);
+            GetPrivateProfileString("MODBUS", "nState", "1", temp, 100, strPath);
             nState = System.Convert.ToInt16(temp.ToString());
-            GetPrivateProfileString("MODBUS", "nModel", def, temp, 100, strPath);
+            GetPrivateProfileString("MODBUS", "nModel", "0", temp, 100, strPath);
             nModel = System.Convert.ToInt16(temp.ToString());
 
             // The code path is only replaced when the file still exists. Otherwise any path
@@ -208,7 +208,7 @@ namespace VelleRex.Communicate
             if (ComCoboBox.SelectedValue == null)
             {
                 HandyControl.Controls.MessageBox.Show(VelleRex.Language.LangHelper.GetEnum("CommunicateWin_0005"), null);
-                for (int i = 0; i < comList.Count; i++)
+                for (int i = comList.Count - 1; i >= 0; i--)
                     comList.RemoveAt(i);
                 ComCoboBox.SelectedValue = "";
             }
@@ -237,7 +237,7 @@ namespace VelleRex.Communicate
                    if(modbusRTU.OpenPort(ComCoboBox.SelectedValue.ToString(), RateCoboBox.SelectedValue.ToString(),
                        Parity, Dbits, Sbits) == false)
                     {
-                        for (int i = 0; i < comList.Count; i++)
+                        for (int i = comList.Count - 1; i >= 0; i--)
                             comList.RemoveAt(i);
                         ComCoboBox.SelectedValue = "";
                         return;
@@ -263,8 +263,8 @@ namespace VelleRex.Communicate
                 }
                 else//关闭
                 {
-                    // When ClosePort throws, the UI is still unlocked and the flag cleared, but
-                    // OnComCallback(2) is skipped because of the early return.
+                    // When ClosePort throws, the UI is still unlocked, the flag cleared and the
+                    // main window told, as after a close with no exception.
                     try
                     {
                         modbusRTU.ClosePort();
@@ -284,6 +284,7 @@ namespace VelleRex.Communicate
                         ComCoboBox.IsEnabled = true;
                         RateCoboBox.IsEnabled = true;
                         ParityCoboBox.IsEnabled = true;
+                        OnComCallback(2);
                         return;
                     }
                     // Only reached after a close with no exception.

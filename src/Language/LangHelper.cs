@@ -131,7 +131,7 @@ namespace VelleRex.Language
             {
                 dicEnum.Add("MainWindow_0001", "Scope");
                 dicEnum.Add("MainWindow_0002", "Parameter setting");
-                dicEnum.Add("MainWindow_0003", " Sure to exist?");
+                dicEnum.Add("MainWindow_0003", " Sure to exit?");
                 dicEnum.Add("MainWindow_0004", " Request");
                 dicEnum.Add("MainWindow_0005", "Ch1 front-to-back difference");
                 dicEnum.Add("MainWindow_0006", "Ch2 front-to-back difference");
@@ -148,9 +148,7 @@ namespace VelleRex.Language
                 dicEnum.Add("MainWindow_0011", "SerialPort abnormal!");
                 dicEnum.Add("MainWindow_0012", "The file may be opened by other,please check!");
                 dicEnum.Add("MainWindow_0013", "The loaded excel is wrong!");
-                // This text differs from the Chinese text for the same key, which mentions an
-                // invalid or encrypted file.
-                dicEnum.Add("MainWindow_0014", "The loaded excel is wrong");
+                dicEnum.Add("MainWindow_0014", "The file is invalid or encrypted!");
                 dicEnum.Add("MainWindow_0015", "Data exceeds limit.");
                 dicEnum.Add("MainWindow_0016", "ScopeData");
                 dicEnum.Add("MainWindow_0017", "Stop collect");
