@@ -209,11 +209,9 @@ namespace VelleRex.Page
                 cnt = this.dicAddr.Count;
                 KeyValuePair<int, FunItem> item = table2.ElementAt(k);
                 int ikey = item.Key;
-                // This list has no 69, so P entries for nFlag 69 take the 0x9400 base, while its
-                // U0 entries above take 0xA400.
                 if (nFlag == 8 || nFlag == 6)
                     strName = "0x" + Convert.ToString(uAddr + 0x9400 + ikey, 16);
-                else if (nFlag == 9 || nFlag == 5 || nFlag == 502)
+                else if (nFlag == 9 || nFlag == 5 || nFlag == 502 || nFlag == 69)
                     strName = "0x" + Convert.ToString(uAddr + 0xA400 + ikey, 16);
                 else
                     strName = "0x" + Convert.ToString(uAddr + 0x9400 + ikey, 16);
@@ -448,18 +446,19 @@ namespace VelleRex.Page
 
             // WriteIni stores these as "0x" plus four hex digits. The selection handlers strip the
             // first two characters before parsing.
-            GetPrivateProfileString("CUSTOMADDR", "ch1", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch1", "0x0000", sb, 100, strPath);
             customAddr[0] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch2", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch2", "0x0000", sb, 100, strPath);
             customAddr[1] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch3", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch3", "0x0000", sb, 100, strPath);
             customAddr[2] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch4", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch4", "0x0000", sb, 100, strPath);
             customAddr[3] = sb.ToString();
         }
         /// <summary>
         /// Same as the second half of ReadIni: reloads coefficients, offsets, conditions, sign
-        /// flags and custom addresses without touching the channel indexes and types.
+        /// flags and custom addresses without touching the channel indexes and types. Unlike
+        /// ReadIni, it also unchecks a checked sign box whose saved flag is not "1".
         /// </summary>
         public void ReadCoffIni()
         {
@@ -482,6 +481,11 @@ namespace VelleRex.Page
                 chkBox1.IsChecked = true;
                 chkBox1.Content = LangHelper.GetEnum("Scope_0003");
             }
+            else if (true == chkBox1.IsChecked)
+            {
+                chkBox1.IsChecked = false;
+                chkBox1.Content = LangHelper.GetEnum("Scope_0007");
+            }
 
             GetPrivateProfileString("PARAMCH2", "ch2coff", strdefault, sb, 100, strPath);
             ch2Coff.Text = sb.ToString();
@@ -497,6 +501,11 @@ namespace VelleRex.Page
             {
                 chkBox2.IsChecked = true;
                 chkBox2.Content = LangHelper.GetEnum("Scope_0003");
+            }
+            else if (true == chkBox2.IsChecked)
+            {
+                chkBox2.IsChecked = false;
+                chkBox2.Content = LangHelper.GetEnum("Scope_0007");
             }
 
             GetPrivateProfileString("PARAMCH3", "ch3coff", strdefault, sb, 100, strPath);
@@ -514,6 +523,11 @@ namespace VelleRex.Page
                 chkBox3.IsChecked = true;
                 chkBox3.Content = LangHelper.GetEnum("Scope_0003");
             }
+            else if (true == chkBox3.IsChecked)
+            {
+                chkBox3.IsChecked = false;
+                chkBox3.Content = LangHelper.GetEnum("Scope_0007");
+            }
 
             GetPrivateProfileString("PARAMCH4", "ch4coff", strdefault, sb, 100, strPath);
             ch4Coff.Text = sb.ToString();
@@ -530,17 +544,22 @@ namespace VelleRex.Page
                 chkBox4.IsChecked = true;
                 chkBox4.Content = LangHelper.GetEnum("Scope_0003");
             }
+            else if (true == chkBox4.IsChecked)
+            {
+                chkBox4.IsChecked = false;
+                chkBox4.Content = LangHelper.GetEnum("Scope_0007");
+            }
 
             GetPrivateProfileString("PARAM", "var", strdefault, sb, 100, strPath);
             curve1.val.Text = sb.ToString();
 
-            GetPrivateProfileString("CUSTOMADDR", "ch1", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch1", "0x0000", sb, 100, strPath);
             customAddr[0] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch2", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch2", "0x0000", sb, 100, strPath);
             customAddr[1] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch3", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch3", "0x0000", sb, 100, strPath);
             customAddr[2] = sb.ToString();
-            GetPrivateProfileString("CUSTOMADDR", "ch4", strdefault, sb, 100, strPath);
+            GetPrivateProfileString("CUSTOMADDR", "ch4", "0x0000", sb, 100, strPath);
             customAddr[3] = sb.ToString();
 
         }
@@ -1929,9 +1948,7 @@ namespace VelleRex.Page
                         Sign[0] = 1;
                     else
                         Sign[0] = 0;
-                    // customAddr always comes from Addr, so for CM and PG types it keeps the last
-                    // drive-parameter address, not the value just typed.
-                    customAddr[0] = "0x" + Convert.ToString(Addr[0], 16);
+                    customAddr[0] = "0x" + Convert.ToString(ChType[0] == 1 ? CMAddr[0] : ChType[0] == 2 ? PGAddr[0] : Addr[0], 16);
                     if (ChType[0] == 0)
                     {
                         // Only channel 1 shows a description from NoteTable for the address as a
@@ -1976,7 +1993,7 @@ namespace VelleRex.Page
                         Sign[1] = 1;
                     else
                         Sign[1] = 0;
-                    customAddr[1] = "0x" + Convert.ToString(Addr[1], 16);
+                    customAddr[1] = "0x" + Convert.ToString(ChType[1] == 1 ? CMAddr[1] : ChType[1] == 2 ? PGAddr[1] : Addr[1], 16);
 
                 }
 				else
@@ -2011,7 +2028,7 @@ namespace VelleRex.Page
                         Sign[2] = 1;
                     else
                         Sign[2] = 0;
-                    customAddr[2] = "0x" + Convert.ToString(Addr[2], 16);
+                    customAddr[2] = "0x" + Convert.ToString(ChType[2] == 1 ? CMAddr[2] : ChType[2] == 2 ? PGAddr[2] : Addr[2], 16);
 
                 }
 				else
@@ -2044,7 +2061,7 @@ namespace VelleRex.Page
                         Sign[3] = 1;
                     else
                         Sign[3] = 0;
-                    customAddr[3] = "0x" + Convert.ToString(Addr[3], 16);
+                    customAddr[3] = "0x" + Convert.ToString(ChType[3] == 1 ? CMAddr[3] : ChType[3] == 2 ? PGAddr[3] : Addr[3], 16);
 
                 }
 				else
