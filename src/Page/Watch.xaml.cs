@@ -203,10 +203,14 @@ namespace VelleRex.Page
                     dispathcerTimerCheckFreq.Tick += time_TickCheckFreq;
                     dispathcerTimerCheckFreq.IsEnabled = true;
                 }
-                // Starts the background command loop before the first ReadState call.
-                thrRead = new Thread(ReadFun);
-                thrRead.IsBackground = true;
-                thrRead.Start();
+                // Starts the background command loop before the first ReadState call, unless one
+                // is already running.
+                if (null == thrRead)
+                {
+                    thrRead = new Thread(ReadFun);
+                    thrRead.IsBackground = true;
+                    thrRead.Start();
+                }
                 ReadState();
             }
             // Model flag 9 has fewer terminals, so the X6–X8 and Y2 lamps are hidden.
@@ -220,7 +224,7 @@ namespace VelleRex.Page
             }
             else
             {
-                OutLight1.Visibility = Visibility.Visible;
+                OutLight2.Visibility = Visibility.Visible;
                 tbY2.Visibility = Visibility.Visible;
                 InLight6.Visibility = Visibility.Visible;
                 tbX6.Visibility = Visibility.Visible;
@@ -310,9 +314,8 @@ namespace VelleRex.Page
                 else
                 {
                     nRead = 9;
+                    nCnt++;
                 }
-
-                nCnt++;
             }
         }
 
@@ -549,13 +552,17 @@ namespace VelleRex.Page
             ushort iOff = 0;
             ushort iGrp = 0;
             int iStart = -1;
+            // Reads into a package of its own, so a read on another thread cannot replace a block
+            // while it is being used.
+            MODBUS_READPACKAGE result = new MODBUS_READPACKAGE();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 try
                 {
                     // ShowFun sets bClick to stop a running refresh before it rebuilds the table.
-                    // Both flags are cleared here so ShowFun's wait loop can continue.
-                    if (bClick)
+                    // Both flags are cleared here so ShowFun's wait loop can continue. A refresh
+                    // that writes a save file is not stopped, and ShowFun waits for it.
+                    if (bClick && null == myWr2 && null == myWr3)
                     {
                         bClick = false;
                         bAll = false;
@@ -802,6 +809,7 @@ namespace VelleRex.Page
                     myWr2.Close();
                     myF2.Close();
                     myWr2 = null;
+                    bAll = false;
                     File.Delete(filepath1);
                     MessageBox.Show(LangHelper.GetEnum("Watch_0027"));
                     return;
@@ -1140,17 +1148,20 @@ namespace VelleRex.Page
         }
         /// <summary>
         /// Runs on a worker task. It first stops any running full read: bClick is set and the loop
-        /// spins until Refresh clears it. Only when no full read is active (bAll false) is the flag
-        /// cleared at once. The table is then rebuilt on the UI thread for the selected node.
+        /// waits until Refresh clears it, or until no full read or save is pending any more. Only
+        /// when no full read or save is active is the flag cleared at once. The table is then
+        /// rebuilt on the UI thread for the selected node.
         /// </summary>
         private void ShowFun()
         {          //显示功能码
             bClick = true;
-            if (!bAll)
+            if (!bAll && null == myWr3)
             {
                 bClick = false;
             }
-            while (true == bClick) ;
+            while (true == bClick && (bAll || null != myWr3))
+                Thread.Sleep(1);
+            bClick = false;
 
             FindU2Addr();
 
@@ -1852,14 +1863,13 @@ namespace VelleRex.Page
                         ushort nData = 0;
                         ushort nCount = 0;
                         double value = 0;
-                        string str = "Hz";
+                        string str = t.Text;
                         str = str.Trim('z');
                         str = str.Trim('H');
                         try
                         {
                             value = Convert.ToDouble(str);
-                            nData = Convert.ToUInt16(value);
-                            nData *= 100;
+                            nData = Convert.ToUInt16(value * 100);
                         }
                         catch
                         {
@@ -2336,6 +2346,7 @@ namespace VelleRex.Page
                                     if (n > 0xFFFF)
                                     {
                                         MessageBox.Show(LangHelper.GetEnum("Watch_000F"));
+                                        StartRead();
                                         return;
                                     }
                                     value = Convert.ToUInt16(n);
@@ -2349,6 +2360,7 @@ namespace VelleRex.Page
                             catch
                             {
                                 MessageBox.Show(LangHelper.GetEnum("Watch_0007"));
+                                StartRead();
                                 return;
                             }
                         }
@@ -2361,6 +2373,7 @@ namespace VelleRex.Page
                             catch
                             {
                                 MessageBox.Show(LangHelper.GetEnum("Watch_0007"));
+                                StartRead();
                                 return;
                             }
                         }
