@@ -2257,7 +2257,8 @@ namespace VelleRex.Page
         /// <summary>
         /// Loads a parameter file on its own thread. Line 1 must equal the device version string
         /// exactly and must not be empty. Each following line is "CODE=value", with "0x" marking
-        /// hex. A code that appears twice makes lst.Add throw.
+        /// hex. A line that does not parse, or a code that appears twice, stops the load with a
+        /// message before anything is written.
         /// </summary>
         private void WriteAllFunc()
         {            //写所有参数
@@ -2284,15 +2285,23 @@ namespace VelleRex.Page
                         continue;
                     }
                 strline = strlines[i].Split('=');
-                if (strline[1].Contains("x") || strline[1].Contains("X"))
+                try
                 {
-                    strline[1] = strline[1].Substring(2);
-                    uint data = uint.Parse(strline[1], System.Globalization.NumberStyles.HexNumber);
-                    n = data;
+                    if (strline[1].Contains("x") || strline[1].Contains("X"))
+                    {
+                        strline[1] = strline[1].Substring(2);
+                        uint data = uint.Parse(strline[1], System.Globalization.NumberStyles.HexNumber);
+                        n = data;
+                    }
+                    else
+                        n = Convert.ToDouble(strline[1]);
+                    lst.Add(strline[0], n);
                 }
-                else
-                    n = Convert.ToDouble(strline[1]);
-                lst.Add(strline[0], n);
+                catch
+                {
+                    MessageBox.Show(LangHelper.GetEnum("Watch_0010"));
+                    return;
+                }
             }
             byte[] response = new byte[8];
             ushort value = 0;
