@@ -156,8 +156,8 @@ namespace VelleRex.Communicate
             xDoc.Save(strPath);
         }
         /// <summary>
-        /// Values are saved as combo positions and raw station text. Station text that is not
-        /// numeric is written unchanged and then makes ReadIni throw on the next load.
+        /// Values are saved as combo positions and the station text. Station text that is not a
+        /// number is not saved, so ReadIni can read the file on the next load.
         /// </summary>
         private void WriteIni()
         {
@@ -172,7 +172,9 @@ namespace VelleRex.Communicate
             str = Convert.ToString(ParityCoboBox.SelectedIndex);//nIndex
             WritePrivateProfileString("MODBUS", "nIndex", str, strPath);
             str = Convert.ToString(txtStation.Text);//nState
-            WritePrivateProfileString("MODBUS", "nState", str, strPath);
+            ushort nStation;
+            if (ushort.TryParse(str, out nStation))
+                WritePrivateProfileString("MODBUS", "nState", str, strPath);
         }
 
         [DllImport("kernel32")]
