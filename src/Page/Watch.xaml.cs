@@ -378,9 +378,10 @@ namespace VelleRex.Page
             {
                 if (bConnect)
                 {
-                    // Error codes 48 and 49 are reported as a bad Modbus address rather than a
-                    // lost link. The method returns before any further reads.
-                    if (result.nErrCode == 48 || result.nErrCode == 49)  //无效地址读取
+                    // Error codes nErrStation and nErrException are reported as a bad Modbus
+                    // address rather than a lost link. The method returns before any further
+                    // reads.
+                    if (result.nErrCode == Modbus.nErrStation || result.nErrCode == Modbus.nErrException)  //无效地址读取
                     {
                         OnWatchCallback(3);     //MODBUS地址不正确
                         bConnect = false;
@@ -391,7 +392,7 @@ namespace VelleRex.Page
                 }
                 else
                 {
-                    if (result.nErrCode == 48 || result.nErrCode == 49)
+                    if (result.nErrCode == Modbus.nErrStation || result.nErrCode == Modbus.nErrException)
                     {
                         OnWatchCallback(3);     //MODBUS地址不正确
                         return;
@@ -670,7 +671,7 @@ namespace VelleRex.Page
                                     dt.Rows[i][4] = dt.Rows[i][1];
                             }
                             else
-                                if (50 == result.nErrCode)
+                                if (Modbus.nErrTimeout == result.nErrCode)
                                 break;
                         }
                         // Shows a progress message every 50 rows while reading everything row by
