@@ -49,7 +49,7 @@ namespace VelleRex
         /// <summary>
         /// X distance between two samples; CurveTab turns X back into the sample index with it.
         /// </summary>
-        private const double dStep = 0.002;
+        public const double dStep = 0.002;
         double[] dCoff = new double[4];
         double[] dOffset = new double[4];
         double[] dCondVal = new double[4];

@@ -325,13 +325,10 @@ namespace VelleRex.Page
                 verLine1.Value = value;
                 value2 = verLine2.Value;
                 int n1, n2;
-                double dt = value / 0.002;
-                int dt1 = Convert.ToInt32(dt);
-                int dt2 = (int)dt;
-                // X is turned into a sample index assuming 0.002 units per sample, so X = 1.0
-                // gives index 500. The cast truncates toward zero.
-                n1 = (int)(value / 0.002);
-                n2 = (int)(value2 / 0.002);
+                // X is turned into a sample index with the X distance between two samples, so
+                // X = 1.0 gives index 500. The cast truncates toward zero.
+                n1 = (int)(value / MainWindow.dStep);
+                n2 = (int)(value2 / MainWindow.dStep);
                 // After this swap, n1 is the larger index and n2 the smaller, so each reading is
                 // later minus earlier.
                 int ntmp = n1 > n2 ? n1 : n2;
@@ -377,8 +374,8 @@ namespace VelleRex.Page
                 verLine2.Value = value;
                 value2 = verLine1.Value;
                 int n1, n2;
-                n1 = (int)(value / 0.002);
-                n2 = (int)(value2 / 0.002);
+                n1 = (int)(value / MainWindow.dStep);
+                n2 = (int)(value2 / MainWindow.dStep);
                 int ntmp = n1 > n2 ? n1 : n2;
                 if (ntmp != n1)
                 {
