@@ -2,7 +2,6 @@ using VelleRex.Communicate;
 using VelleRex.Language;
 using Microsoft.Win32;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -410,9 +409,9 @@ namespace VelleRex.Page
                 // Frequency is scaled by the resolution in mw: 2 gives 5000 → "50.00Hz", 1 gives
                 // 500 → "50.0Hz". Any other resolution leaves the old text in place.
                 if (mw.rFreqResolution == 2)
-                    rFreq.Text = (d / Convert.ToDouble(100)).ToString("#0.00") + "Hz";
+                    rFreq.Text = (d / 100).ToString("#0.00") + "Hz";
                 else if (mw.rFreqResolution == 1)
-                    rFreq.Text = (d / Convert.ToDouble(10)).ToString("#0.0") + "Hz";
+                    rFreq.Text = (d / 10).ToString("#0.0") + "Hz";
             }
             if (!mRs485.ReadCoil(25349, 1, ref result))//读
             {
@@ -422,7 +421,7 @@ namespace VelleRex.Page
             {
                 d = Convert.ToDouble(result.nRegResult[0]);
                 // Current is in tenths of an ampere, for example 123 → "12.3A".
-                oCurrent.Text = (d / Convert.ToDouble(10)).ToString("#0.0") + "A";
+                oCurrent.Text = (d / 10).ToString("#0.0") + "A";
             }
             if (!mRs485.ReadCoil(25347, 1, ref result))//读
             {
@@ -436,14 +435,14 @@ namespace VelleRex.Page
             {
                 // Torque is a signed 16-bit value in tenths of a percent. Raw values of 32768 and
                 // above wrap negative, for example 65436 → -100 → "-10.0%".
-                int data = Convert.ToInt32(result.nRegResult[0]);
+                int data = result.nRegResult[0];
                 short val = 0;
                 if (data >= 32768)
                     val = Convert.ToInt16(data - 65536);
                 else
                     val = Convert.ToInt16(result.nRegResult[0]);
                 d = Convert.ToDouble(val);
-                oTerq.Text = (d / Convert.ToDouble(10)).ToString("#0.0") + "%";
+                oTerq.Text = (d / 10).ToString("#0.0") + "%";
             }
 
             // A nonzero fault code overrides the state text set above, so this read must come
@@ -485,12 +484,12 @@ namespace VelleRex.Page
                 {
                     d = Convert.ToDouble(result.nRegResult[0]);
                     // Analog inputs are in hundredths of a volt, for example 1000 → "10.00V".
-                    txtAI1.Text = (d / Convert.ToDouble(100)).ToString("#0.00") + "V";
+                    txtAI1.Text = (d / 100).ToString("#0.00") + "V";
                 }
                 if (!mRs485.ReadCoil(25363, 1, ref result))
                 {
                     d = Convert.ToDouble(result.nRegResult[0]);
-                    txtAI2.Text = (d / Convert.ToDouble(100)).ToString("#0.00") + "V";
+                    txtAI2.Text = (d / 100).ToString("#0.00") + "V";
                 }
             }
             else
@@ -518,7 +517,7 @@ namespace VelleRex.Page
                 if (!mRs485.ReadCoil(25363, 1, ref result))
                 {
                     d = Convert.ToDouble(result.nRegResult[0]);
-                    txtAI1.Text = (d / Convert.ToDouble(100)).ToString("#0.00") + "V";
+                    txtAI1.Text = (d / 100).ToString("#0.00") + "V";
                 }
                 // When a full or selected-row read is pending, the method returns here and the AI2
                 // read is not done.
@@ -527,7 +526,7 @@ namespace VelleRex.Page
                 if (!mRs485.ReadCoil(25364, 1, ref result))
                 {
                     d = Convert.ToDouble(result.nRegResult[0]);
-                    txtAI2.Text = (d / Convert.ToDouble(100)).ToString("#0.00") + "V";
+                    txtAI2.Text = (d / 100).ToString("#0.00") + "V";
                 }
             }
         }
@@ -600,7 +599,7 @@ namespace VelleRex.Page
                                 {
                                     if (dt.Rows[i]["intSigned"].ToString() == "1")    //有符号
                                     {
-                                        int d = Convert.ToInt32(result.nRegResult[iGrp]);
+                                        int d = result.nRegResult[iGrp];
                                         short val = 0;
                                         if (d >= 32768)
                                         {
@@ -646,7 +645,7 @@ namespace VelleRex.Page
                                 {
                                     if (dt.Rows[i]["intSigned"].ToString() == "1")    //有符号
                                     {
-                                        int d = Convert.ToInt32(result.nRegResult[0]);
+                                        int d = result.nRegResult[0];
                                         short val = 0;
                                         if (d >= 32768)
                                         {
@@ -719,7 +718,7 @@ namespace VelleRex.Page
                                 {
                                     if (dt.Rows[i]["intSigned"].ToString() == "1")    //有符号
                                     {
-                                        int d = Convert.ToInt32(defResult.nRegResult[iOff]);
+                                        int d = defResult.nRegResult[iOff];
                                         short val = 0;
                                         if (d >= 32768)
                                         {
@@ -1993,7 +1992,7 @@ namespace VelleRex.Page
                                 {
                                     int data = 0;
                                     short va = 0;
-                                    data = Convert.ToInt32(response[4] << 8 | response[5]);
+                                    data = response[4] << 8 | response[5];
                                     try
                                     {
                                         // Convert.ToInt16 throws above 32767, so the catch wraps
@@ -2029,10 +2028,6 @@ namespace VelleRex.Page
             if (tbSet.Name == "curSet")
             {
                 dispathcerTimer1.IsEnabled = false;
-            }
-            else
-            {
-                object tt = (((FrameworkElement)(sender as HandyControl.Controls.TextBox)).DataContext);
             }
         }
         /// <summary>
@@ -2146,7 +2141,7 @@ namespace VelleRex.Page
         public void menuSave_Click(object sender, RoutedEventArgs e)
         {
             bSaveClick = true;
-            foreach (Node item in (IEnumerable)treeView.Items)
+            foreach (Node item in treeView.Items)
             {
                 if (item.Name.Contains("All"))
                 {
@@ -2181,7 +2176,7 @@ namespace VelleRex.Page
 
         public void menuSaveChanged_Click(object sender, RoutedEventArgs e)
         {
-            foreach (Node item in (IEnumerable)treeView.Items)
+            foreach (Node item in treeView.Items)
             {
                 if (item.Name.Contains("All"))
                 {
@@ -2233,7 +2228,7 @@ namespace VelleRex.Page
         }
         public void menuLoad_Click(object sender, RoutedEventArgs e)
         {
-            foreach (Node item in (IEnumerable)treeView.Items)
+            foreach (Node item in treeView.Items)
             {
                 if (item.Name.Contains("All"))
                 {
@@ -2443,7 +2438,7 @@ namespace VelleRex.Page
                             {
                                 int data = 0;
                                 short va = 0;
-                                data = Convert.ToInt32(response[4] << 8 | response[5]);
+                                data = response[4] << 8 | response[5];
                                 try
                                 {
                                     va = Convert.ToInt16(data);
@@ -2657,7 +2652,7 @@ namespace VelleRex.Page
                             {
                                 int data = 0;
                                 short va = 0;
-                                data = Convert.ToInt32(response[4] << 8 | response[5]);
+                                data = response[4] << 8 | response[5];
                                 try
                                 {
                                     va = Convert.ToInt16(data);
@@ -2907,7 +2902,7 @@ namespace VelleRex.Page
                                 {
                                     int data = 0;
                                     short va = 0;
-                                    data = Convert.ToInt32(response[4] << 8 | response[5]);
+                                    data = response[4] << 8 | response[5];
                                     try
                                     {
                                         va = Convert.ToInt16(data);
@@ -2997,7 +2992,7 @@ namespace VelleRex.Page
             if (targetFunCode.Contains("."))
             {
                 string[] strSplit = targetFunCode.Split(new char[] { '.' });
-                foreach (Node item in (IEnumerable)treeView.Items)
+                foreach (Node item in treeView.Items)
                 {
                     if (item.Name.Contains(strSplit[0].Substring(0, 1)))
                     {
@@ -3005,7 +3000,7 @@ namespace VelleRex.Page
                         container.ExpandSubtree();
                         int nWin = 0;
                         nWin = int.Parse(strSplit[0].Substring(1, 1));
-                        foreach (Node item1 in (IEnumerable)container.Items)
+                        foreach (Node item1 in container.Items)
                         {
                             if (item1.Name.Contains(strSplit[0]))
                             {
