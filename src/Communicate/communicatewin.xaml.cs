@@ -84,15 +84,15 @@ namespace VelleRex.Communicate
             XElement xRoot = xDoc.Root;
             XElement xModbus = xRoot.Element("Modbus");
             XElement xUIPort = xModbus.Element("nPortIndex");
-            nPort = System.Convert.ToInt16((string)xUIPort.Value);
+            nPort = System.Convert.ToInt16(xUIPort.Value);
             XElement xnBaud = xModbus.Element("nBaudIndex");
-            nBaud = System.Convert.ToInt16((string)xnBaud.Value);
+            nBaud = System.Convert.ToInt16(xnBaud.Value);
             XElement xnIndex = xModbus.Element("nIndex");
-            nIndex = System.Convert.ToInt16((string)xnIndex.Value);
+            nIndex = System.Convert.ToInt16(xnIndex.Value);
             XElement xState = xModbus.Element("nState");
-            nState = System.Convert.ToInt16((string)xState.Value);
+            nState = System.Convert.ToInt16(xState.Value);
             XElement xnModel = xModbus.Element("nModel");
-            nModel = System.Convert.ToInt16((string)xnModel.Value);
+            nModel = System.Convert.ToInt16(xnModel.Value);
         }
 
         public void LoadFile(string str)
@@ -152,7 +152,7 @@ namespace VelleRex.Communicate
             XElement xnIndex = xModbus.Element("nIndex");
             xnIndex.SetValue(Convert.ToString(ParityCoboBox.SelectedIndex));
             XElement xState = xModbus.Element("nState");
-            xState.SetValue(Convert.ToString(txtStation.Text));
+            xState.SetValue(txtStation.Text);
             xDoc.Save(strPath);
         }
         /// <summary>
@@ -171,7 +171,7 @@ namespace VelleRex.Communicate
             WritePrivateProfileString("MODBUS", "nBaudIndex", str, strPath);
             str = Convert.ToString(ParityCoboBox.SelectedIndex);//nIndex
             WritePrivateProfileString("MODBUS", "nIndex", str, strPath);
-            str = Convert.ToString(txtStation.Text);//nState
+            str = txtStation.Text;//nState
             ushort nStation;
             if (ushort.TryParse(str, out nStation))
                 WritePrivateProfileString("MODBUS", "nState", str, strPath);
