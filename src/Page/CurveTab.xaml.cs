@@ -109,7 +109,6 @@ namespace VelleRex.Page
             {
                 List<Point> data = new List<Point>();
                 string st = LangHelper.GetEnum("CurveTab_0000");
-                graphPlot = new LineGraph();
                 graphPlot = plotter.AddLineGraph(dataSource3, Colors.SkyBlue, 2, st);
                
 

@@ -77,10 +77,10 @@ namespace VelleRex.Page
                 OnScopeCallback(9, 6, Convert.ToDouble(ch4Coff.Text));
                 OnScopeCallback(9, 7, Convert.ToDouble(ch4Offset.Text));
 
-                OnScopeCallback(10, 0, Convert.ToInt16(ch1Condition.SelectedIndex));
-                OnScopeCallback(10, 1, Convert.ToInt16(ch2Condition.SelectedIndex));
-                OnScopeCallback(10, 2, Convert.ToInt16(ch3Condition.SelectedIndex));
-                OnScopeCallback(10, 3, Convert.ToInt16(ch4Condition.SelectedIndex));
+                OnScopeCallback(10, 0, ch1Condition.SelectedIndex);
+                OnScopeCallback(10, 1, ch2Condition.SelectedIndex);
+                OnScopeCallback(10, 2, ch3Condition.SelectedIndex);
+                OnScopeCallback(10, 3, ch4Condition.SelectedIndex);
                 SetCondition(1);
                 SetCondition(2);
                 SetCondition(3);
