@@ -607,7 +607,7 @@ namespace VelleRex
                     item.intResolution = Convert.ToInt16(strCell[7]);
                     item.intFormat = Convert.ToInt16(strCell[8]);
                     item.intSigned = Convert.ToInt16(strCell[9]);
-                    item.srtCurrentVar = item.intFormat == 1 ? Convert.ToString(item.intDefVar, 16).ToUpper() :
+                    item.strCurrentVar = item.intFormat == 1 ? Convert.ToString(item.intDefVar, 16).ToUpper() :
                         watch.strResolution(Convert.ToString(item.intDefVar), item.intResolution);
                     item.strDetails = strCell[10];
                     if (item.strWrite.Length != 1 || !"◎△×※".Contains(item.strWrite) || item.intResolution < 0 || item.intResolution > 4 ||

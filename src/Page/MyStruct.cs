@@ -34,10 +34,10 @@ namespace VelleRex.Page
 
         public string strName { get; set; }
         public string strDescription { get; set; }
-        public string srtCurrentVar { get; set; }
+        public string strCurrentVar { get; set; }
         public string strDefVar { get; set; }
         /// <summary>
-        /// The current value is held twice, as text in srtCurrentVar and as a 16-bit number here,
+        /// The current value is held twice, as text in strCurrentVar and as a 16-bit number here,
         /// and the two are set independently.
         /// </summary>
         public short intCurrentVar { get; set; }

@@ -42,7 +42,7 @@ namespace VelleRex.Page
         public Communicate.Modbus mRs485 = null;
         public delegate void WatchCallback(int type);
         public event WatchCallback OnWatchCallback;
-        public delegate void MsgShowCallback(string msg, int tyep);
+        public delegate void MsgShowCallback(string msg, int type);
         public event MsgShowCallback OnMsgShowCallback;
         public bool boolLocked = false;
         public bool IsOpen = false;
@@ -930,14 +930,14 @@ namespace VelleRex.Page
                 strGrpName = strGrpName.ToUpper();
                 strChdName = obj.strName.Remove(2, 3);
                 strChdName = strChdName.ToUpper();
-                string srtPar = strGrpName + LangHelper.GetEnum("Watch_0005");
-                string srtChd = strChdName + LangHelper.GetEnum("Watch_0005");
+                string strPar = strGrpName + LangHelper.GetEnum("Watch_0005");
+                string strChd = strChdName + LangHelper.GetEnum("Watch_0005");
 
                 // Parent keys run 1..Count, so this linear scan by display name finds an existing
                 // parent. When nothing matches, flag ends as Count+1.
                 for (flag = 1; flag <= nodeParentTable.Count; flag++)      //添加父节点
                 {
-                    if (srtPar == nodeParentTable[flag].Name)
+                    if (strPar == nodeParentTable[flag].Name)
                     {
                         break;
                     }
@@ -954,7 +954,7 @@ namespace VelleRex.Page
 
                 for (flag = 1; flag <= nodeChildTable.Count; flag++)      //添加子节点
                 {
-                    if (srtChd == nodeChildTable[flag].Name)
+                    if (strChd == nodeChildTable[flag].Name)
                     {
                         break;
                     }
@@ -1269,9 +1269,9 @@ namespace VelleRex.Page
                             tem.probility = 4;
                         }
 
-                        tem.strCurrentValue = obj.srtCurrentVar;
+                        tem.strCurrentValue = obj.strCurrentVar;
                         tem.strUplink = obj.strUplink;
-                        tem.strDwonlink = obj.strDownlink;
+                        tem.strDownlink = obj.strDownlink;
                         tem.strValue = "0";
                         DataRow row = dt.NewRow();
                         row["strCode"] = tem.strCode;
@@ -1334,11 +1334,11 @@ namespace VelleRex.Page
                                     tem.strDefValue = "0X" + Convert.ToString(obj.intDefVar, 16).ToUpper();
                                     tem.strMax = "0X" + Convert.ToString(obj.intMaxVar, 16).ToUpper();
                                     tem.strMin = "0X" + Convert.ToString(obj.intMinVar, 16).ToUpper();
-                                    tem.strCurrentValue = "0X" + obj.srtCurrentVar;
+                                    tem.strCurrentValue = "0X" + obj.strCurrentVar;
                                 }
                                 else
                                 {
-                                    tem.strCurrentValue = obj.srtCurrentVar;
+                                    tem.strCurrentValue = obj.strCurrentVar;
                                     double d = 0;
                                     double dMax = 0;
                                     double dMin = 0;
@@ -1399,7 +1399,7 @@ namespace VelleRex.Page
                                 }
 
                                 tem.strUplink = obj.strUplink;
-                                tem.strDwonlink = obj.strDownlink;
+                                tem.strDownlink = obj.strDownlink;
                                 tem.strValue = "0";
                                 DataRow row = dt.NewRow();
                                 row["strCode"] = tem.strCode;
@@ -1449,11 +1449,11 @@ namespace VelleRex.Page
                                     tem.strDefValue = "0X" + Convert.ToString(obj.intDefVar, 16).ToUpper();
                                     tem.strMax = "0X" + Convert.ToString(obj.intMaxVar, 16).ToUpper();
                                     tem.strMin = "0X" + Convert.ToString(obj.intMinVar, 16).ToUpper();
-                                    tem.strCurrentValue = "0X" + obj.srtCurrentVar;
+                                    tem.strCurrentValue = "0X" + obj.strCurrentVar;
                                 }
                                 else
                                 {
-                                    tem.strCurrentValue = obj.srtCurrentVar;
+                                    tem.strCurrentValue = obj.strCurrentVar;
                                     double d = 0;
                                     double dMax = 0;
                                     double dMin = 0;
@@ -1513,7 +1513,7 @@ namespace VelleRex.Page
                                     tem.probility = 4;
                                 }
                                 tem.strUplink = obj.strUplink;
-                                tem.strDwonlink = obj.strDownlink;
+                                tem.strDownlink = obj.strDownlink;
                                 tem.strValue = "0";
                                 DataRow row = dt.NewRow();
                                 row["strCode"] = tem.strCode;

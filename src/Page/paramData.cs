@@ -34,7 +34,7 @@ namespace VelleRex.Page
         public ushort probility { get; set; }
 
         public string strUplink { get; set; }
-        public string strDwonlink { get; set; }
+        public string strDownlink { get; set; }
         public string strDetails { get; set; }
         public string strCode
         {
