@@ -100,7 +100,7 @@ namespace VelleRex.Page
         /// means every row is read with its own request.
         /// </summary>
         public bool bBatch = true;          //批量读标志
-        public bool bEdict = false;
+        public bool bEdit = false;
         public bool bSaveClick = false;
         /// <summary>
         /// Command code for the background thread ReadFun: 9 status, 1 full read, 3 selected
@@ -119,10 +119,10 @@ namespace VelleRex.Page
         List<Data> grpList = new List<Data>();
         public DataTable dt = new DataTable();
         private TreeView obj;                   //当前选中节点
-        public DispatcherTimer dispathcerTimer; //记录定时器
-        public DispatcherTimer dispathcerTimer1;//运行状态定时器
-        public DispatcherTimer dispathcerTimer2;//运行状态定时器
-        public DispatcherTimer dispathcerTimerCheckFreq;//运行状态定时器
+        public DispatcherTimer dispatcherTimer; //记录定时器
+        public DispatcherTimer dispatcherTimer1;//运行状态定时器
+        public DispatcherTimer dispatcherTimer2;//运行状态定时器
+        public DispatcherTimer dispatcherTimerCheckFreq;//运行状态定时器
         private string filepath;
         private string filepath1;
         FileStream myFl = null;
@@ -176,31 +176,31 @@ namespace VelleRex.Page
         {
             if (null != mRs485)
             {
-                if (null == dispathcerTimer)    //函数时间
+                if (null == dispatcherTimer)    //函数时间
                 {
-                    dispathcerTimer = new DispatcherTimer();
-                    dispathcerTimer.Interval = TimeSpan.FromSeconds(1);
-                    dispathcerTimer.Tick += time_Tick1;
+                    dispatcherTimer = new DispatcherTimer();
+                    dispatcherTimer.Interval = TimeSpan.FromSeconds(1);
+                    dispatcherTimer.Tick += time_Tick1;
                 }
-                if (null == dispathcerTimer2)    //记录时间
+                if (null == dispatcherTimer2)    //记录时间
                 {
-                    dispathcerTimer2 = new DispatcherTimer();
-                    dispathcerTimer2.Interval = TimeSpan.FromSeconds(1);
-                    dispathcerTimer2.Tick += time_Tick3;
+                    dispatcherTimer2 = new DispatcherTimer();
+                    dispatcherTimer2.Interval = TimeSpan.FromSeconds(1);
+                    dispatcherTimer2.Tick += time_Tick3;
                 }
-                if (null == dispathcerTimer1)    //查询时间
+                if (null == dispatcherTimer1)    //查询时间
                 {
-                    dispathcerTimer1 = new DispatcherTimer();
-                    dispathcerTimer1.Interval = TimeSpan.FromSeconds(1);
-                    dispathcerTimer1.Tick += time_Tick2;
-                    dispathcerTimer1.IsEnabled = true;
+                    dispatcherTimer1 = new DispatcherTimer();
+                    dispatcherTimer1.Interval = TimeSpan.FromSeconds(1);
+                    dispatcherTimer1.Tick += time_Tick2;
+                    dispatcherTimer1.IsEnabled = true;
                 }
-                if (null == dispathcerTimerCheckFreq)    //查询时间
+                if (null == dispatcherTimerCheckFreq)    //查询时间
                 {
-                    dispathcerTimerCheckFreq = new DispatcherTimer();
-                    dispathcerTimerCheckFreq.Interval = TimeSpan.FromSeconds(1);
-                    dispathcerTimerCheckFreq.Tick += time_TickCheckFreq;
-                    dispathcerTimerCheckFreq.IsEnabled = true;
+                    dispatcherTimerCheckFreq = new DispatcherTimer();
+                    dispatcherTimerCheckFreq.Interval = TimeSpan.FromSeconds(1);
+                    dispatcherTimerCheckFreq.Tick += time_TickCheckFreq;
+                    dispatcherTimerCheckFreq.IsEnabled = true;
                 }
                 // Starts the background command loop before the first ReadState call, unless one
                 // is already running.
@@ -276,7 +276,7 @@ namespace VelleRex.Page
                 {
                     if (0 == result.nRegResult[0])
                     {
-                        dispathcerTimer.IsEnabled = false;      //关闭定时器
+                        dispatcherTimer.IsEnabled = false;      //关闭定时器
                         iIdenty = 0;
                         nRead = 7;
                     }
@@ -754,18 +754,18 @@ namespace VelleRex.Page
                 }
             }
             // The "read finished" message is shown only for an "All" read that is not part of a
-            // save. After a cell edit in the "All" view (bEdict) the message is suppressed once.
+            // save. After a cell edit in the "All" view (bEdit) the message is suppressed once.
             if (bflag && bAll && null == myWr2)
             {
                 bAll = false;
-                if (!bEdict)
+                if (!bEdit)
                 {
                     if (!result.bError)
                         MessageBox.Show(LangHelper.GetEnum("Watch_0003"));
                 }
                 else
                 {
-                    bEdict = false;
+                    bEdit = false;
                 }
             }
             // One-time grid setup on the first full read. It shows headers, hides grid columns
@@ -1254,19 +1254,19 @@ namespace VelleRex.Page
                         // leaves the default.
                         if (obj.strWrite == "◎")
                         {
-                            tem.probility = 1;
+                            tem.intWrite = 1;
                         }
                         else if (obj.strWrite == "△")
                         {
-                            tem.probility = 2;
+                            tem.intWrite = 2;
                         }
                         else if (obj.strWrite == "×")
                         {
-                            tem.probility = 3;
+                            tem.intWrite = 3;
                         }
                         else if (obj.strWrite == "※")
                         {
-                            tem.probility = 4;
+                            tem.intWrite = 4;
                         }
 
                         tem.strCurrentValue = obj.strCurrentVar;
@@ -1383,19 +1383,19 @@ namespace VelleRex.Page
                                 tem.intAddrRelative = obj.intAddrRelative;
                                 if (obj.strWrite == "◎")
                                 {
-                                    tem.probility = 1;
+                                    tem.intWrite = 1;
                                 }
                                 else if (obj.strWrite == "△")
                                 {
-                                    tem.probility = 2;
+                                    tem.intWrite = 2;
                                 }
                                 else if (obj.strWrite == "×")
                                 {
-                                    tem.probility = 3;
+                                    tem.intWrite = 3;
                                 }
                                 else if (obj.strWrite == "※")
                                 {
-                                    tem.probility = 4;
+                                    tem.intWrite = 4;
                                 }
 
                                 tem.strUplink = obj.strUplink;
@@ -1498,19 +1498,19 @@ namespace VelleRex.Page
                                 tem.intAddrRelative = obj.intAddrRelative;
                                 if (obj.strWrite == "◎")
                                 {
-                                    tem.probility = 1;
+                                    tem.intWrite = 1;
                                 }
                                 else if (obj.strWrite == "△")
                                 {
-                                    tem.probility = 2;
+                                    tem.intWrite = 2;
                                 }
                                 else if (obj.strWrite == "×")
                                 {
-                                    tem.probility = 3;
+                                    tem.intWrite = 3;
                                 }
                                 else if (obj.strWrite == "※")
                                 {
-                                    tem.probility = 4;
+                                    tem.intWrite = 4;
                                 }
                                 tem.strUplink = obj.strUplink;
                                 tem.strDownlink = obj.strDownlink;
@@ -2027,7 +2027,7 @@ namespace VelleRex.Page
             HandyControl.Controls.TextBox tbSet = sender as HandyControl.Controls.TextBox;
             if (tbSet.Name == "curSet")
             {
-                dispathcerTimer1.IsEnabled = false;
+                dispatcherTimer1.IsEnabled = false;
             }
         }
         /// <summary>
@@ -2039,7 +2039,7 @@ namespace VelleRex.Page
             if (1 == iIdenty)
             {
                 iIdenty = 2;
-                dispathcerTimer.IsEnabled = true;
+                dispatcherTimer.IsEnabled = true;
             }
         }
 
@@ -2049,7 +2049,7 @@ namespace VelleRex.Page
             if (1 == iIdenty)
             {
                 iIdenty = 2;
-                dispathcerTimer.IsEnabled = true;
+                dispatcherTimer.IsEnabled = true;
             }
         }
 
@@ -2118,14 +2118,14 @@ namespace VelleRex.Page
                 filepath = sfd.FileName;
                 // The timer is enabled before the file is opened. Both happen in the same UI
                 // handler, so the first tick runs only after the writer exists.
-                dispathcerTimer2.IsEnabled = true;
+                dispatcherTimer2.IsEnabled = true;
                 myFl = new FileStream(filepath, FileMode.Create);
                 myWr = new StreamWriter(myFl);
             }
             else if (Record.Content.ToString() == LangHelper.GetEnum("Watch_0014"))
             {
                 Record.Content = LangHelper.GetEnum("Watch_0013");
-                dispathcerTimer2.IsEnabled = false;
+                dispatcherTimer2.IsEnabled = false;
                 if (myWr != null)
                 {
                     myWr.Close();
@@ -2245,7 +2245,7 @@ namespace VelleRex.Page
             bool? result = sfd.ShowDialog();
             if (true != result)
                 return;
-            dispathcerTimerCheckFreq.IsEnabled = false;
+            dispatcherTimerCheckFreq.IsEnabled = false;
             thrLoad = new Thread(WriteAllFunc);
             thrLoad.Priority = ThreadPriority.Highest;
             thrLoad.Start();
@@ -2503,7 +2503,7 @@ namespace VelleRex.Page
                 thrRead = new Thread(ReadFun);
                 thrRead.IsBackground = true;
                 thrRead.Start();
-                dispathcerTimerCheckFreq.IsEnabled = true;
+                dispatcherTimerCheckFreq.IsEnabled = true;
             }
         }
 
@@ -2669,12 +2669,12 @@ namespace VelleRex.Page
                             }
                             currentParam.strCurrentValue = Convert.ToString(d);
                         }
-                        // After an edit in the "All" view, bEdict suppresses the "read finished"
+                        // After an edit in the "All" view, bEdit suppresses the "read finished"
                         // message once.
                         if (strTreeView == "All" + LangHelper.GetEnum("Watch_0005"))
                         {
                             bAll = true;
-                            bEdict = true;
+                            bEdit = true;
                         }
                         Refresh(true);
                         // For model flag 502, writing address 0x0A locks the grid until ReadFun

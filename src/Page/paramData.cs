@@ -31,7 +31,7 @@ namespace VelleRex.Page
         public short intFormat { get; set; }
         public short intResolution { get; set; }
         public short intSigned { get; set; }
-        public ushort probility { get; set; }
+        public ushort intWrite { get; set; }
 
         public string strUplink { get; set; }
         public string strDownlink { get; set; }
